@@ -37,10 +37,12 @@ namespace MutualExclusion2
                 // A count above 1 means both workers are inside at once.
                 if (criticalSectionCount > 1)
                 {
-                    // The colour is never reset, so all later output prints red.
                     Console.ForegroundColor = ConsoleColor.Red;
                     Console.WriteLine("OMG! We have collision!!!");
-                    // This leaves the loop without decrementing the count or clearing the flag.
+                    Console.ResetColor();
+                    // This leaves the critical section and the loop, so the other Eskimo can finish.
+                    Console.WriteLine($"{--criticalSectionCount}:Eskimo 1 is out of the critical section");
+                    E1IsInCriticalSection = 0;
                     break;
                 }
                 Thread.Sleep(rand.Next(minSleep, maxSleep));
@@ -74,7 +76,9 @@ namespace MutualExclusion2
                 {
                     Console.ForegroundColor = ConsoleColor.Red;
                     Console.WriteLine("OMG! We have collision!!!");
-
+                    Console.ResetColor();
+                    Console.WriteLine($"{--criticalSectionCount}:Eskimo 2 out of the critical section");
+                    E2IsInCriticalSection = 0;
                     break;
                 }
                 Thread.Sleep(rand.Next(minSleep, maxSleep));
