@@ -70,21 +70,12 @@ namespace MutualExclusion.Tests
             Assert.Equal(0, exitCode);
         }
 
-        [Fact]
-        public void DekkerLetsEachEskimoIn100TimesWithoutCollision()
+        [Theory]
+        [InlineData("Dekker")]
+        [InlineData("MutualExclusion4")]
+        public void LetsEachEskimoIn100TimesWithoutCollision(string name)
         {
-            var (lines, exitCode) = Run("Dekker");
-
-            Assert.Equal(100, Entries(lines, 1));
-            Assert.Equal(100, Entries(lines, 2));
-            Assert.Equal(0, Collisions(lines));
-            Assert.Equal(0, exitCode);
-        }
-
-        [Fact]
-        public void MutualExclusion4LetsEachEskimoIn100TimesWithoutCollision()
-        {
-            var (lines, exitCode) = Run("MutualExclusion4");
+            var (lines, exitCode) = Run(name);
 
             Assert.Equal(100, Entries(lines, 1));
             Assert.Equal(100, Entries(lines, 2));
