@@ -14,9 +14,9 @@ namespace MutualExclusion.Tests
     {
         private const int TimeoutMilliseconds = 120000;
 
-        private static (string[] Lines, int ExitCode) Run(string name)
+        private static (string[] Lines, int ExitCode) Run(string name, string arguments = null)
         {
-            var start = new ProcessStartInfo("dotnet", $"{name}.dll")
+            var start = new ProcessStartInfo("dotnet", arguments ?? $"{name}.dll")
             {
                 WorkingDirectory = AppContext.BaseDirectory,
                 RedirectStandardOutput = true,
@@ -70,11 +70,12 @@ namespace MutualExclusion.Tests
         }
 
         [Theory]
-        [InlineData("Dekker")]
-        [InlineData("MutualExclusion4")]
-        public void LetsEachEskimoIn100TimesWithoutCollision(string name)
+        [InlineData("Dekker", null)]
+        [InlineData("Dekker", "run -c Release --project ../../../../004_Dekker/src")]
+        [InlineData("MutualExclusion4", null)]
+        public void LetsEachEskimoIn100TimesWithoutCollision(string name, string arguments)
         {
-            var (lines, exitCode) = Run(name);
+            var (lines, exitCode) = Run(name, arguments);
 
             Assert.Equal(100, Entries(lines, 1));
             Assert.Equal(100, Entries(lines, 2));

@@ -22,7 +22,7 @@ namespace MutualExclusion1
         //This just informs us of what thread printed something to the console and not which one was actually in the critical section
         static int criticalSectionCount = 0;
         //This is the shared memory that the Eskimos will compete to set
-        static int WhoseTurn = 1;
+        static volatile int WhoseTurn = 1;
         /// <summary>
         /// Only this method sets WhoseTurn to 2. Eskimo 2 cannot enter until this has finished one
         /// full pass.

@@ -12,8 +12,8 @@ namespace MutualExclusion2
 
         private static int criticalSectionCount = 0; // if set to 2 causes a collision
 
-        private static int E1IsInCriticalSection = 0;
-        private static int E2IsInCriticalSection = 0;
+        private static volatile int E1IsInCriticalSection = 0;
+        private static volatile int E2IsInCriticalSection = 0;
         static void Eskimo1(int iterations)
         {
             for (int i = 0; i < iterations; i++)

@@ -10,12 +10,12 @@ namespace Dekker
         static int minSleep = 20;
         static int maxSleep = 50;
         static int criticalSectionCount = 0;
-        static int E1IsInCriticalSection = 0;
-        static int E2IsInCriticalSection = 0;
+        static volatile int E1IsInCriticalSection = 0;
+        static volatile int E2IsInCriticalSection = 0;
         /// <summary>
         /// Eskimo 1 wins the first contested entry.
         /// </summary>
-        static int WhoseTurn = 1;
+        static volatile int WhoseTurn = 1;
         
         static void Eskimo1(int iterations)
         {           
