@@ -55,6 +55,8 @@ namespace Dekker
                 {
                     Console.ForegroundColor = ConsoleColor.Red;
                     Console.WriteLine("OMG! We have collision!!!");
+                    Console.WriteLine($"{--criticalSectionCount}:Eskimo 1 is out of the critical section");
+                    E1IsInCriticalSection = 0;
                     return;
                 }
 
@@ -97,6 +99,8 @@ namespace Dekker
                 {
                     Console.ForegroundColor = ConsoleColor.Red;
                     Console.WriteLine("OMG! We have collision!!!");
+                    Console.WriteLine($"{--criticalSectionCount}:Eskimo 2 out of the critical section");
+                    E2IsInCriticalSection = 0;
                     return;
                 }
 

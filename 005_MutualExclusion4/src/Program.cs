@@ -47,6 +47,8 @@ namespace MutualExclusion4
                 {
                     Console.ForegroundColor = ConsoleColor.Red;
                     Console.WriteLine("OMG! We have collision!!!");
+                    Console.WriteLine($"{--criticalSectionCount}:Eskimo 1 is out of the critical section");
+                    E1IsInCriticalSection = 0;
                     return;
                 }
                 Thread.Sleep(rand.Next(minSleep, maxSleep));
@@ -88,6 +90,8 @@ namespace MutualExclusion4
                 {
                     Console.ForegroundColor = ConsoleColor.Red;
                     Console.WriteLine("OMG! We have collision!!!");
+                    Console.WriteLine($"{--criticalSectionCount}:Eskimo 2 out of the critical section");
+                    E2IsInCriticalSection = 0;
                     return;
                 }
                 Thread.Sleep(rand.Next(minSleep, maxSleep));
